@@ -30,6 +30,7 @@ namespace VPN_Client
         public UserSpaceConnection openvpn;
         public static RasHandle handle = null;
         public bool triedlogin = false;
+        public string site = "https://www.norreto";
 
         List<server> serverlist = new List<server>();
         public Form1()
@@ -44,6 +45,7 @@ namespace VPN_Client
             this.Height = 284;
 
             string sv = readSetting("server");
+            if (readSetting("site") != "fail") { site = readSetting("site"); }
 
             String password = "";
             if (readSetting("username") != "fail" && readSetting("username") != "")
@@ -135,7 +137,7 @@ namespace VPN_Client
 
         private void linkForgotPW_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.norreto/forgot");
+            System.Diagnostics.Process.Start(site + "/forgot");
         }
 
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
@@ -178,7 +180,7 @@ namespace VPN_Client
                         rasPhoneBook1.Dispose();
                     }
                 }
-                else if (cmbProtocol.SelectedIndex == 0 && cmbProtocol.SelectedIndex != 1)
+                else if (cmbProtocol.SelectedIndex == 0 || cmbProtocol.SelectedIndex == 1)
                 {
                     if (btnConnect.Text == "Disconnect")
                     {
@@ -463,7 +465,7 @@ namespace VPN_Client
             XmlDocument xmlDoc = new XmlDocument();
             try
             {
-                xmlDoc.Load("http://www.norreto/getvpn");
+                xmlDoc.Load(site + "/getvpn");
             }
             catch
             {
@@ -838,7 +840,7 @@ namespace VPN_Client
                             {
                                 try
                                 {
-                                    wc.DownloadFile("https://norreto/getconf?proto=udp&host=" + Uri.EscapeDataString(p.host), Application.StartupPath + @"\openvpn\conf\server.ovpn");
+                                    wc.DownloadFile(site + "/getconf?proto=udp&host=" + Uri.EscapeDataString(p.host), Application.StartupPath + @"\openvpn\conf\server.ovpn");
                                 }
                                 catch
                                 {
@@ -874,7 +876,7 @@ namespace VPN_Client
                         {
                             try
                             {
-                                wcc.DownloadFile("https://norreto/getconf?proto=tcp&host=" + Uri.EscapeDataString(p.host), Application.StartupPath + @"\openvpn\conf\server.ovpn");
+                                wcc.DownloadFile(site + "/getconf?proto=tcp&host=" + Uri.EscapeDataString(p.host), Application.StartupPath + @"\openvpn\conf\server.ovpn");
                             }
                             catch
                             {
@@ -1031,7 +1033,7 @@ namespace VPN_Client
 
             String postData = "u=" + Uri.EscapeDataString(txtUsername.Text) + "&p=" + Uri.EscapeDataString(txtPassword.Text);
             
-            String url = "https://www.norreto/checkpass";
+            String url = site + "/checkpass";
             HttpWebRequest objApiHttp = (HttpWebRequest)HttpWebRequest.Create(url);
             objApiHttp.KeepAlive = false;
             objApiHttp.ProtocolVersion = HttpVersion.Version10;
