@@ -1055,6 +1055,7 @@ namespace VPN_Client
                 MessageBox.Show("Could not verify your login, you must be connected to the internet in order to use this program.");
                 return;
             }
+            objApiWebResp.Close();
 
             XmlNode node = xmlDoc.SelectSingleNode("//success");
             if (node.InnerText == "true")

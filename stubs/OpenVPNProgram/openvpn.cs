@@ -12,7 +12,7 @@ using System.Net.Sockets;
 static class OpenVPNProgram
 {
     static StreamWriter management, log;
-    static TcpClient server;
+    static TcpClient client, server;
 
     static void Send(string line)
     {
@@ -61,7 +61,7 @@ static class OpenVPNProgram
         TcpListener listener = new TcpListener(IPAddress.Parse(options["--management"][0]), int.Parse(options["--management"][1]));
         listener.Start();
         Log("MANAGEMENT: TCP Socket listening on " + listener.LocalEndpoint);
-        TcpClient client = listener.AcceptTcpClient();
+        client = listener.AcceptTcpClient();
         listener.Stop();
         management = new StreamWriter(client.GetStream()) { AutoFlush = true };
         StreamReader reader = new StreamReader(client.GetStream());
@@ -89,7 +89,7 @@ static class OpenVPNProgram
             else { Send("ERROR: unknown command, enter 'help' for more options"); }
         }
         if (command != null) { Send("SUCCESS: signal SIGTERM thrown"); }
-        Exit("SIGTERM");
+        Exit(command == null ? "management-exit" : "SIGTERM");
         return 0;
     }
 
@@ -128,6 +128,9 @@ static class OpenVPNProgram
     {
         Log("SIGTERM[" + reason + "] received, process exiting");
         Send(">STATE:" + Time() + ",EXITING," + reason + ",,");
+        // Mono waits at exit for threads blocked on a socket: close both first.
+        if (server != null) { server.Close(); }
+        client.Close();
         Environment.Exit(0);
     }
 }

@@ -1,0 +1,201 @@
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using OpenVPN.States;
+using Xunit;
+
+namespace VPN_Client.Tests
+{
+    public class Form1Tests : Client
+    {
+        const string WrongPassword = "The username and password combination you provided is incorrect, or you are already connected elsewhere.";
+
+        void Connect(string protocol, string server)
+        {
+            Start();
+            Choose("cmbProtocol", protocol);
+            LogIn("alice", "secret1");
+            Choose("cmbServer", server);
+            Click("btnConnect_Click");
+        }
+
+        [Fact]
+        public void Start_RestoresSavedSettings_AndEmptiesAnUnreadablePassword()
+        {
+            Start("username", "alice", "password", new SimpleAES().EncryptToString("secret1"), "protocol", "1", "server", "lon.norreto", "save", "1");
+            Assert.Equal("alice", Text("txtUsername"));
+            Assert.Equal("secret1", Text("txtPassword"));
+            Assert.Equal("OpenVPN 256-bit (TCP)", Text("cmbProtocol"));
+            Assert.StartsWith("London (", Text("cmbServer"));
+            Assert.True(On(() => Get<CheckBox>("chkSave").Checked));
+            Dispose();
+
+            Start("username", "alice", "password", "not made by SimpleAES");
+            Assert.Equal("", Text("txtPassword"));
+            Assert.Equal("Closest to me", Text("cmbServer"));
+        }
+
+        [Fact]
+        public void ServerList_ListsTheSitesServers_AndPausesRefresh()
+        {
+            Start();
+            Assert.False(On(() => Get<Button>("btnRefresh").Enabled));
+            string[] items = On(() => { ComboBox box = Get<ComboBox>("cmbServer"); string[] all = new string[box.Items.Count]; box.Items.CopyTo(all, 0); return all; });
+            Assert.Equal(4, items.Length);
+            Assert.Equal("Closest to me", items[0]);
+            Assert.Contains(items, i => i.StartsWith("Tokyo (") && i.EndsWith(" ms) (full)"));
+            Assert.Contains(items, i => i.StartsWith("London (") && i.EndsWith(" ms)"));
+            Until(() => On(() => Get<Button>("btnRefresh").Enabled), "Refresh to come back");
+        }
+
+        [Fact]
+        public void LoginCheck_ShowsCheckOrCross_AndSendsNothingWithoutUsername()
+        {
+            Start();
+            Type("txtPassword", "secret1");
+            Assert.False(On(() => Get<Timer>("tmrDelayLogin").Enabled));
+
+            LogIn("alice", "secret1");
+            Assert.True(On(() => Get<PictureBox>("pictureLoginOK").Visible));
+            Assert.True(On(() => Get<Button>("btnConnect").Enabled));
+
+            LogIn("alice", "wrong");
+            Assert.True(On(() => Get<PictureBox>("pictureCross").Visible));
+            Assert.False(On(() => Get<Button>("btnConnect").Enabled));
+        }
+
+        [Fact]
+        public void ChoosingAFullServer_DisablesConnect()
+        {
+            Start();
+            LogIn("alice", "secret1");
+            Choose("cmbServer", "Tokyo");
+            Assert.False(On(() => Get<Button>("btnConnect").Enabled));
+            Choose("cmbServer", "London");
+            Assert.True(On(() => Get<Button>("btnConnect").Enabled));
+        }
+
+        [Fact]
+        public void Save_StoresTheLogin_EncryptsThePassword_AndSetsAutoconnect()
+        {
+            Start();
+            LogIn("alice", "secret1");
+            On(delegate { Get<CheckBox>("chkSave").Checked = true; Get<CheckBox>("chkAutoConnect").Checked = true; });
+            Click("btnSave_Click");
+            Assert.Equal("alice", Setting("username"));
+            Assert.NotEqual("secret1", Setting("password"));
+            Assert.Equal("secret1", new SimpleAES().DecryptString(Setting("password")));
+            Assert.Equal("1", Setting("autoconnect"));
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run").GetValue("NorreTo VPN Client"));
+
+            On(delegate { Get<CheckBox>("chkSave").Checked = false; });
+            Click("btnSave_Click");
+            Assert.Equal("", Setting("password"));
+            Assert.Equal("0", Setting("autoconnect"));
+        }
+
+        [Fact]
+        public void Tray_HidesOnClose_RestoresOnDoubleClick_AndExitCloses()
+        {
+            Start();
+            On(() => Form.Close());
+            Assert.False(On(() => Form.IsDisposed));
+            Assert.StartsWith("The VPN Client has been hidden", Balloon);
+            Click("notifyIcon_BalloonTipClicked");
+            Assert.Equal("1", Setting("hideballoon"));
+
+            Click("notifyIcon_DoubleClick");
+            Assert.True(On(() => Form.Visible && Form.WindowState == FormWindowState.Normal));
+
+            Click("exitToolStripMenuItem1_Click");
+            Assert.True(On(() => Form.IsDisposed));
+        }
+
+        [Fact]
+        public void ShowHideSettings_TogglesTheGroupAndTheHeight()
+        {
+            Start();
+            int height = On(() => Form.Height);
+            Click("btnShowHide_Click");
+            Assert.True(On(() => Get<GroupBox>("groupSettings").Visible));
+            Assert.True(On(() => Form.Height) > height);
+            Assert.Equal("Hide Settings", Text("btnShowHide"));
+            Click("btnShowHide_Click");
+            Assert.False(On(() => Get<GroupBox>("groupSettings").Visible));
+            Assert.Equal(height, On(() => Form.Height));
+        }
+
+        [Fact]
+        public void OpenVpn_ConnectsToTheChosenServer_AndDisconnects()
+        {
+            Connect("OpenVPN 256-bit", "London");
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            Assert.Contains("Protocol: OpenVPN 256-bit\nIP: 10.8.0.", Text("lblStatus"));
+            Assert.EndsWith("Server IP: 127.0.0.4", Text("lblStatus"));
+            Assert.Equal("Disconnect", On(() => Get<ToolStripMenuItem>("connectToolStripMenuItem").Text));
+
+            Click("btnConnect_Click");
+            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+        }
+
+        [Fact]
+        public void OpenVpn_LoginHeldElsewhere_EndsInWrongPassword()
+        {
+            using (TcpClient elsewhere = Hold("127.0.0.4", 1194, "alice\tsecret1"))
+            {
+                Connect("OpenVPN 256-bit", "London");
+                Until(() => Balloon == WrongPassword && On(() => Form.state) == VPNConnectionState.Disconnected, "the wrong password");
+                Assert.Equal("Not Connected", Text("lblStatus"));
+            }
+        }
+
+        [Fact]
+        public void ClosestToMe_TakesTheFirstAvailableServer_AndAFullServerIsRefused()
+        {
+            Connect("OpenVPN 256-bit (TCP)", "Closest to me");
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            string first = On(() => { ComboBox box = Get<ComboBox>("cmbServer"); int i = 1; while (box.Items[i].ToString().EndsWith("(full)")) { i++; } return box.Items[i].ToString(); });
+            Assert.Contains("Server: " + first + "\n", Text("lblStatus"));
+            Click("connectToolStripMenuItem_Click");
+            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+
+            Choose("cmbServer", "Tokyo");
+            Click("connectToolStripMenuItem_Click");
+            Until(() => Balloon == "The server you selected is full, please try another server.", "the refusal");
+            Assert.Equal("Not Connected", Text("lblStatus"));
+        }
+
+        [Fact]
+        public void ExitWhileConnectedByTcp_EndsTheConnection()
+        {
+            Connect("OpenVPN 256-bit (TCP)", "Amsterdam");
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            Assert.Null(Hold("127.0.0.2", 1194, "alice\tsecret1"));
+            Click("exitToolStripMenuItem1_Click");
+            Until(delegate { TcpClient again = Hold("127.0.0.2", 1194, "alice\tsecret1"); if (again != null) { again.Close(); } return again != null; }, "the connection's end");
+        }
+
+        [Fact]
+        public void L2tp_ConnectsAndDisconnects()
+        {
+            Connect("L2TP 128-bit", "London");
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            Assert.Contains("Protocol: L2TP 128-bit\nIP: 10.8.0.", Text("lblStatus"));
+            Assert.EndsWith("Server IP: 127.0.0.4", Text("lblStatus"));
+
+            Click("btnConnect_Click");
+            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+        }
+
+        [Fact]
+        public void L2tp_LoginHeldElsewhere_EndsInWrongPassword()
+        {
+            using (TcpClient elsewhere = Hold("127.0.0.4", 1701, "alice\tsecret1\tYOUR_L2TP_PRESHARED_KEY"))
+            {
+                Connect("L2TP 128-bit", "London");
+                Until(() => Balloon == WrongPassword, "the wrong password");
+                Assert.Equal("Not Connected", Text("lblStatus"));
+            }
+        }
+    }
+}
