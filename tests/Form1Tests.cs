@@ -1,5 +1,7 @@
+using System.IO;
 using System.Net.Sockets;
 using System.Windows.Forms;
+using DotRas;
 using Microsoft.Win32;
 using OpenVPN.States;
 using Xunit;
@@ -185,6 +187,14 @@ namespace VPN_Client.Tests
 
             Click("btnConnect_Click");
             Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+
+            // Under Mono the hidden form runs Form1_Load again, which empties an unsaved password: type it again.
+            LogIn("alice", "secret1");
+            Choose("cmbServer", "London");
+            Click("btnConnect_Click");
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected again");
+            Click("exitToolStripMenuItem1_Click");
+            Assert.DoesNotContain("[NORRETO VPN]", File.ReadAllText(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User)));
         }
 
         [Fact]

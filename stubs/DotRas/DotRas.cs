@@ -222,6 +222,8 @@ namespace DotRas
 
         public void HangUp()
         {
+            // Shutdown first: on Linux, closing alone leaves the socket open while the watcher's read is blocked on it.
+            try { client.Client.Shutdown(SocketShutdown.Both); } catch (Exception) { }
             client.Close();
         }
 
