@@ -112,8 +112,8 @@ namespace VPN_Client
             if (readSetting("autoconnect") == "1")
             {
                 chkAutoConnect.Checked = true;
-                WindowState = FormWindowState.Minimized;
                 ShowInTaskbar = false;
+                WindowState = FormWindowState.Minimized;
                 btnConnect_Click(sender, e);
             }
         }
@@ -257,12 +257,15 @@ namespace VPN_Client
 
         private void Form1_Resize(object sender, EventArgs e)
         {
-            ShowInTaskbar = true;
             if (WindowState == FormWindowState.Minimized)
             {
 
                 ShowInTaskbar = false;
                 Hide();
+            }
+            else
+            {
+                ShowInTaskbar = true;
             }
         }
 

@@ -178,6 +178,14 @@ namespace VPN_Client.Tests
         }
 
         [Fact]
+        public void Autoconnect_ConnectsAtStart()
+        {
+            Start("username", "alice", "password", new SimpleAES().EncryptToString("secret1"), "protocol", "0", "server", "lon.norreto", "save", "1", "autoconnect", "1");
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            Assert.StartsWith("London (", Text("cmbServer"));
+        }
+
+        [Fact]
         public void L2tp_ConnectsAndDisconnects()
         {
             Connect("L2TP 128-bit", "London");
@@ -188,9 +196,6 @@ namespace VPN_Client.Tests
             Click("btnConnect_Click");
             Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
 
-            // Under Mono the hidden form runs Form1_Load again, which empties an unsaved password: type it again.
-            LogIn("alice", "secret1");
-            Choose("cmbServer", "London");
             Click("btnConnect_Click");
             Until(() => Text("lblStatus").StartsWith("Connected"), "Connected again");
             Click("exitToolStripMenuItem1_Click");
