@@ -143,7 +143,9 @@ namespace VPN_Client.Tests
         [Fact]
         public void OpenVpn_LoginHeldElsewhere_EndsInWrongPassword()
         {
-            using (TcpClient elsewhere = Hold("127.0.0.4", 1194, "alice\tsecret1"))
+            TcpClient elsewhere = null;
+            Until(() => (elsewhere = Hold("127.0.0.4", 1194, "alice\tsecret1")) != null, "the login elsewhere");
+            using (elsewhere)
             {
                 Connect("OpenVPN 256-bit", "London");
                 Until(() => Balloon == WrongPassword && On(() => Form.state) == VPNConnectionState.Disconnected, "the wrong password");
@@ -205,7 +207,9 @@ namespace VPN_Client.Tests
         [Fact]
         public void L2tp_LoginHeldElsewhere_EndsInWrongPassword()
         {
-            using (TcpClient elsewhere = Hold("127.0.0.4", 1701, "alice\tsecret1\tYOUR_L2TP_PRESHARED_KEY"))
+            TcpClient elsewhere = null;
+            Until(() => (elsewhere = Hold("127.0.0.4", 1701, "alice\tsecret1\tYOUR_L2TP_PRESHARED_KEY")) != null, "the login elsewhere");
+            using (elsewhere)
             {
                 Connect("L2TP 128-bit", "London");
                 Until(() => Balloon == WrongPassword, "the wrong password");
