@@ -16,7 +16,6 @@ namespace OpenVPN.States
     public class StateSnapshot
     {
         public StateSnapshot(VPNConnectionState connectionState) { ConnectionState = connectionState; }
-        public VPNConnectionState ConnectionState { get; private set; }
     }
 
     public class StateChangedEventArgs : EventArgs
@@ -27,12 +26,10 @@ namespace OpenVPN.States
 
     public class State
     {
-        public VPNConnectionState ConnectionState { get; private set; }
         public event EventHandler<StateChangedEventArgs> StateChanged;
 
         internal void Change(VPNConnectionState newState)
         {
-            ConnectionState = newState;
             if (StateChanged != null) { StateChanged(this, new StateChangedEventArgs(new StateSnapshot(newState))); }
         }
     }
