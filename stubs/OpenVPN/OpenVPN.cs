@@ -16,6 +16,7 @@ namespace OpenVPN.States
     public class StateSnapshot
     {
         public StateSnapshot(VPNConnectionState connectionState) { ConnectionState = connectionState; }
+        public VPNConnectionState ConnectionState { get; private set; }
     }
 
     public class StateChangedEventArgs : EventArgs
