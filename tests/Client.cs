@@ -108,6 +108,14 @@ namespace VPN_Client.Tests
             return null;
         }
 
+        // Holds the login once the server takes it: once any earlier connection of that user has ended.
+        protected static TcpClient HoldWhenFree(string ip, int port, string login)
+        {
+            TcpClient client = null;
+            Until(() => (client = Hold(ip, port, login)) != null, "the login on " + ip + ":" + port);
+            return client;
+        }
+
         public void Dispose()
         {
             On(delegate
@@ -121,12 +129,7 @@ namespace VPN_Client.Tests
             // Whatever the test connected is ended before the next test logs in.
             foreach (string ip in new[] { "127.0.0.2", "127.0.0.4" })
             {
-                Until(delegate
-                {
-                    TcpClient client = Hold(ip, 1194, "alice\tsecret1");
-                    if (client != null) { client.Close(); }
-                    return client != null;
-                }, "the connection's end on " + ip);
+                HoldWhenFree(ip, 1194, "alice\tsecret1").Close();
             }
         }
     }

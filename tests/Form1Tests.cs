@@ -143,9 +143,7 @@ namespace VPN_Client.Tests
         [Fact]
         public void OpenVpn_LoginHeldElsewhere_EndsInWrongPassword()
         {
-            TcpClient elsewhere = null;
-            Until(() => (elsewhere = Hold("127.0.0.4", 1194, "alice\tsecret1")) != null, "the login elsewhere");
-            using (elsewhere)
+            using (TcpClient elsewhere = HoldWhenFree("127.0.0.4", 1194, "alice\tsecret1"))
             {
                 Connect("OpenVPN 256-bit", "London");
                 Until(() => Balloon == WrongPassword && On(() => Form.state) == VPNConnectionState.Disconnected, "the wrong password");
@@ -176,7 +174,7 @@ namespace VPN_Client.Tests
             Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
             Assert.Null(Hold("127.0.0.2", 1194, "alice\tsecret1"));
             Click("exitToolStripMenuItem1_Click");
-            Until(delegate { TcpClient again = Hold("127.0.0.2", 1194, "alice\tsecret1"); if (again != null) { again.Close(); } return again != null; }, "the connection's end");
+            HoldWhenFree("127.0.0.2", 1194, "alice\tsecret1").Close();
         }
 
         [Fact]
@@ -207,9 +205,7 @@ namespace VPN_Client.Tests
         [Fact]
         public void L2tp_LoginHeldElsewhere_EndsInWrongPassword()
         {
-            TcpClient elsewhere = null;
-            Until(() => (elsewhere = Hold("127.0.0.4", 1701, "alice\tsecret1\tYOUR_L2TP_PRESHARED_KEY")) != null, "the login elsewhere");
-            using (elsewhere)
+            using (TcpClient elsewhere = HoldWhenFree("127.0.0.4", 1701, "alice\tsecret1\tYOUR_L2TP_PRESHARED_KEY"))
             {
                 Connect("L2TP 128-bit", "London");
                 Until(() => Balloon == WrongPassword, "the wrong password");
