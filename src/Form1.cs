@@ -432,7 +432,7 @@ namespace VPN_Client
         }
         private void Ping_Complete(object sender, PingCompletedEventArgs e)
         {
-            if (e.Reply.RoundtripTime != 0)
+            if (e.Reply != null && e.Reply.RoundtripTime != 0)
             {
                 serverlist.ForEach(delegate(server p)
                 {
@@ -832,6 +832,7 @@ namespace VPN_Client
                 VPNDisconnected("The server you selected is full, please try another server.");
                 return;
             }
+            bool downloadfailed = false;
             switch (cmbProtocol.SelectedIndex)
             {
                 case 0: //OpenVPN 256 bit UDP
@@ -848,9 +849,12 @@ namespace VPN_Client
                                 catch
                                 {
                                     VPNDisconnected("Could not download server configuration, please try again later");
+                                    downloadfailed = true;
                                 }
                             }
                         });
+                    if (downloadfailed)
+                        return;
                     foreach (Process proc in Process.GetProcesses())
                     {
                         if (proc.ProcessName == "openvpn")
@@ -884,9 +888,12 @@ namespace VPN_Client
                             catch
                             {
                                 VPNDisconnected("Could not download server configuration, please try again later");
+                                downloadfailed = true;
                             }
                         }
                     });
+                    if (downloadfailed)
+                        return;
                     foreach (Process proc in Process.GetProcesses())
                     {
                         if (proc.ProcessName == "openvpn")
@@ -899,6 +906,7 @@ namespace VPN_Client
                     catch
                     {
                         MessageBox.Show("Could not start OpenVPN - please make sure it is not already running.");
+                        VPNDisconnected("");
                         return;
                     }
                     openvpn.Connect();
@@ -1044,24 +1052,26 @@ namespace VPN_Client
             byte[] postBytes = Encoding.ASCII.GetBytes(postData);
             objApiHttp.ContentType = "application/x-www-form-urlencoded";
             objApiHttp.ContentLength = postBytes.Length; 
-            Stream dataStream = objApiHttp.GetRequestStream();
-            dataStream.Write(postBytes, 0, postBytes.Length); 
-            dataStream.Close();
-            HttpWebResponse objApiWebResp = (HttpWebResponse)objApiHttp.GetResponse();
             System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
             try
             {
-                xmlDoc.LoadXml(new StreamReader(objApiWebResp.GetResponseStream()).ReadToEnd());
+                Stream dataStream = objApiHttp.GetRequestStream();
+                dataStream.Write(postBytes, 0, postBytes.Length); 
+                dataStream.Close();
+                using (HttpWebResponse objApiWebResp = (HttpWebResponse)objApiHttp.GetResponse())
+                using (StreamReader reader = new StreamReader(objApiWebResp.GetResponseStream()))
+                {
+                    xmlDoc.LoadXml(reader.ReadToEnd());
+                }
             }
             catch
             {
                 MessageBox.Show("Could not verify your login, you must be connected to the internet in order to use this program.");
                 return;
             }
-            objApiWebResp.Close();
 
             XmlNode node = xmlDoc.SelectSingleNode("//success");
-            if (node.InnerText == "true")
+            if (node != null && node.InnerText == "true")
             {
                 passlength = txtPassword.TextLength;
                 pictureLoginOK.Visible = true;

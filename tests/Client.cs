@@ -2,6 +2,7 @@
 // with the site stand-in (and its VPN server endpoints) running on this machine.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -96,6 +97,14 @@ namespace VPN_Client.Tests
                 if (condition()) { return; }
             }
             Assert.Fail("Timed out waiting for " + what);
+        }
+
+        // Waits for the message box that the client shows, closes it and returns its text (Mono's MessageBoxForm).
+        protected static string CloseMessageBox()
+        {
+            Form box = null;
+            Until(() => (box = On(() => Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"))) != null, "a message box");
+            return On(delegate { string text = (string)box.GetType().GetField("msgbox_text", Private).GetValue(box); box.Close(); return text; });
         }
 
         // Logs in to a VPN server stand-in's endpoint; the connection is held until closed, or null when refused.

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -64,6 +65,10 @@ namespace VPN_Client.Tests
             LogIn("alice", "wrong");
             Assert.True(On(() => Get<PictureBox>("pictureCross").Visible));
             Assert.False(On(() => Get<Button>("btnConnect").Enabled));
+
+            On(delegate { Form.site = "http://127.0.0.1:1"; });
+            Type("txtPassword", "secret1");
+            Assert.Equal("Could not verify your login, you must be connected to the internet in order to use this program.", CloseMessageBox());
         }
 
         [Fact]
@@ -138,6 +143,14 @@ namespace VPN_Client.Tests
 
             Click("btnConnect_Click");
             Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+
+            // With the configuration file held open the download fails, and the client stops there.
+            using (File.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "openvpn", "conf", "server.ovpn"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Click("btnConnect_Click");
+                Until(() => Balloon == "Could not download server configuration, please try again later", "the download's failure");
+                Assert.False(On(() => Get<Timer>("tmrTimeout").Enabled));
+            }
         }
 
         [Fact]
@@ -165,6 +178,17 @@ namespace VPN_Client.Tests
             Click("connectToolStripMenuItem_Click");
             Until(() => Balloon == "The server you selected is full, please try another server.", "the refusal");
             Assert.Equal("Not Connected", Text("lblStatus"));
+
+            string program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "openvpn", "openvpn.exe");
+            File.Move(program, program + ".gone");
+            try
+            {
+                Choose("cmbServer", "London");
+                Click("connectToolStripMenuItem_Click");
+                Assert.Equal("Could not start OpenVPN - please make sure it is not already running.", CloseMessageBox());
+                Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+            }
+            finally { File.Move(program + ".gone", program); }
         }
 
         [Fact]
