@@ -22,6 +22,12 @@ namespace VPN_Client.Tests
             Click("btnConnect_Click");
         }
 
+        // Ready to connect again: the status and the button are both back.
+        void UntilNotConnected()
+        {
+            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+        }
+
         [Fact]
         public void Start_RestoresSavedSettings_AndEmptiesAnUnreadablePassword()
         {
@@ -142,7 +148,7 @@ namespace VPN_Client.Tests
             Assert.Equal("Disconnect", On(() => Get<ToolStripMenuItem>("connectToolStripMenuItem").Text));
 
             Click("btnConnect_Click");
-            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+            UntilNotConnected();
 
             // With the configuration file held open the download fails, and the client stops there.
             using (File.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "openvpn", "conf", "server.ovpn"), FileMode.Open, FileAccess.Read, FileShare.None))
@@ -172,7 +178,7 @@ namespace VPN_Client.Tests
             string first = On(() => { ComboBox box = Get<ComboBox>("cmbServer"); int i = 1; while (box.Items[i].ToString().EndsWith("(full)")) { i++; } return box.Items[i].ToString(); });
             Assert.Contains("Server: " + first + "\n", Text("lblStatus"));
             Click("connectToolStripMenuItem_Click");
-            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+            UntilNotConnected();
 
             Choose("cmbServer", "Tokyo");
             Click("connectToolStripMenuItem_Click");
@@ -186,7 +192,7 @@ namespace VPN_Client.Tests
                 Choose("cmbServer", "London");
                 Click("connectToolStripMenuItem_Click");
                 Assert.Equal("Could not start OpenVPN - please make sure it is not already running.", CloseMessageBox());
-                Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+                UntilNotConnected();
             }
             finally { File.Move(program + ".gone", program); }
         }
@@ -218,7 +224,7 @@ namespace VPN_Client.Tests
             Assert.EndsWith("Server IP: 127.0.0.4", Text("lblStatus"));
 
             Click("btnConnect_Click");
-            Until(() => Text("lblStatus") == "Not Connected" && Text("btnConnect") == "Connect", "Not Connected");
+            UntilNotConnected();
 
             Click("btnConnect_Click");
             Until(() => Text("lblStatus").StartsWith("Connected"), "Connected again");
