@@ -479,13 +479,13 @@ namespace VPN_Client
 
             XmlNodeList nodes = xmlDoc.SelectNodes("//server");
 
-            foreach (XmlNode pair in nodes)
+            foreach (XmlNode node in nodes)
             {
                 server toAdd = new server();
-                toAdd.name = pair.ChildNodes[0].InnerText;
-                toAdd.host = pair.ChildNodes[1].InnerText;
-                toAdd.ip = pair.ChildNodes[2].InnerText;
-                if (pair.ChildNodes[3].InnerText == "true")
+                toAdd.name = node.ChildNodes[0].InnerText;
+                toAdd.host = node.ChildNodes[1].InnerText;
+                toAdd.ip = node.ChildNodes[2].InnerText;
+                if (node.ChildNodes[3].InnerText == "true")
                 {
                     toAdd.available = true;
                 }
@@ -507,7 +507,7 @@ namespace VPN_Client
                 AutoResetEvent waiter = new AutoResetEvent(false);
                 byte[] buffer = Encoding.ASCII.GetBytes("................................");
                 PingOptions options = new PingOptions(50, true);
-                pingSender.SendAsync(pair.ChildNodes[2].InnerText, 5000, buffer, options, waiter);
+                pingSender.SendAsync(node.ChildNodes[2].InnerText, 5000, buffer, options, waiter);
             }
             RefreshServList();
             timerResetRefresh.Enabled = true;
