@@ -327,7 +327,7 @@ namespace VPN_Client
                     if (chkAutoConnect.Checked)
                     {
                         RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-                        registryKey.SetValue("NorreTo VPN Client", Application.ExecutablePath.ToString());
+                        registryKey.SetValue("NorreTo VPN Client", Application.ExecutablePath);
                         writeSetting("autoconnect", "1");
                     }
                     else
