@@ -22,6 +22,11 @@ namespace VPN_Client.Tests
             Click("btnConnect_Click");
         }
 
+        void UntilConnected()
+        {
+            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+        }
+
         // Ready to connect again: the status and the button are both back.
         void UntilNotConnected()
         {
@@ -142,7 +147,7 @@ namespace VPN_Client.Tests
         public void OpenVpn_ConnectsToTheChosenServer_AndDisconnects()
         {
             Connect("OpenVPN 256-bit", "London");
-            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            UntilConnected();
             Assert.Contains("Protocol: OpenVPN 256-bit\nIP: 10.8.0.", Text("lblStatus"));
             Assert.EndsWith("Server IP: 127.0.0.4", Text("lblStatus"));
             Assert.Equal("Disconnect", On(() => Get<ToolStripMenuItem>("connectToolStripMenuItem").Text));
@@ -174,7 +179,7 @@ namespace VPN_Client.Tests
         public void ClosestToMe_TakesTheFirstAvailableServer_AndAFullServerIsRefused()
         {
             Connect("OpenVPN 256-bit (TCP)", "Closest to me");
-            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            UntilConnected();
             string first = On(() => { ComboBox box = Get<ComboBox>("cmbServer"); int i = 1; while (box.Items[i].ToString().EndsWith("(full)")) { i++; } return box.Items[i].ToString(); });
             Assert.Contains("Server: " + first + "\n", Text("lblStatus"));
             Click("connectToolStripMenuItem_Click");
@@ -201,7 +206,7 @@ namespace VPN_Client.Tests
         public void ExitWhileConnectedByTcp_EndsTheConnection()
         {
             Connect("OpenVPN 256-bit (TCP)", "Amsterdam");
-            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            UntilConnected();
             Assert.Null(Hold("127.0.0.2", 1194, "alice\tsecret1"));
             Click("exitToolStripMenuItem1_Click");
             HoldWhenFree("127.0.0.2", 1194, "alice\tsecret1").Close();
@@ -211,7 +216,7 @@ namespace VPN_Client.Tests
         public void Autoconnect_ConnectsAtStart()
         {
             Start("username", "alice", "password", new SimpleAES().EncryptToString("secret1"), "protocol", "0", "server", "lon.norreto", "save", "1", "autoconnect", "1");
-            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            UntilConnected();
             Assert.StartsWith("London (", Text("cmbServer"));
         }
 
@@ -219,7 +224,7 @@ namespace VPN_Client.Tests
         public void L2tp_ConnectsAndDisconnects()
         {
             Connect("L2TP 128-bit", "London");
-            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected");
+            UntilConnected();
             Assert.Contains("Protocol: L2TP 128-bit\nIP: 10.8.0.", Text("lblStatus"));
             Assert.EndsWith("Server IP: 127.0.0.4", Text("lblStatus"));
 
@@ -227,7 +232,7 @@ namespace VPN_Client.Tests
             UntilNotConnected();
 
             Click("btnConnect_Click");
-            Until(() => Text("lblStatus").StartsWith("Connected"), "Connected again");
+            UntilConnected();
             Click("exitToolStripMenuItem1_Click");
             Assert.DoesNotContain("[NORRETO VPN]", File.ReadAllText(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User)));
         }
